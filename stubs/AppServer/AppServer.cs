@@ -21,20 +21,15 @@ namespace AppServer
         object company;
         readonly List<string> providers = new List<string>();
 
-        static int Main(string[] args)
+        // Usage: AppServer.exe <port> <user>=<password> ...
+        static void Main(string[] args)
         {
-            if (args.Length < 1)
-            {
-                Console.Error.WriteLine("usage: AppServer.exe <port> <user>=<password> ...");
-                return 2;
-            }
             Start(int.Parse(args[0]), args.Skip(1), Console.Out);
             Console.WriteLine("AppServer listening on net.tcp://localhost:" + args[0] + "/");
             Thread.Sleep(Timeout.Infinite);
-            return 0;
         }
 
-        /// <summary>Hosts the service; each of users is "user=password".</summary>
+        /// <summary>Hosts the service; each of userPairs is "user=password".</summary>
         public static ServiceHost Start(int port, IEnumerable<string> userPairs, TextWriter output)
         {
             users = userPairs.Select(p => p.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : "");
