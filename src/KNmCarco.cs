@@ -39,10 +39,9 @@ namespace KNmCarcoBD
             // logs in with null data.
             this.Set_Appserver(g_valueA, g_valueB);
 
-            // A result of 1 is treated as a failed login. A result of 0 is returned when
-            // ProgramLogin itself swallows a communication or timeout error, so that case is not
-            // detected here and the retry that follows runs on the new channel anyway.
-            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            // A result of 1 is a failed login. When ProgramLogin swallows a communication or
+            // timeout error it returns 0 with the int 0 as its data out, which is failed too.
+            if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -51,12 +50,14 @@ namespace KNmCarcoBD
 
         /// <summary>
         /// The two values are kept so InicializaServer can rebuild the channel after a fault. The
-        /// channel built here replaces com without closing the previous one.
+        /// channel built here replaces com, and the previous one is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmCarcoWCF>(valueA, valueB).Channel;
         }
 
@@ -71,9 +72,9 @@ namespace KNmCarcoBD
             try
             {
 
-                // Every reconnecting catch block repeats the call once with the same arguments. A
-                // second failure is not caught by this try and reaches the COM caller as a plain
-                // .NET exception.
+                // The communication-fault catch block repeats the call once with the same
+                // arguments. A second failure is not caught by this try and reaches the COM caller
+                // as a plain .NET exception.
                 ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 // Null is returned as DBNull because the COM caller expects a variant value rather
@@ -109,24 +110,13 @@ namespace KNmCarcoBD
                 }
 
             }
-            catch (TimeoutException)
+            catch (TimeoutException exT)
             {
                 //en caso de haber tiempo de inactividad, inicializa
-                //una nueva conexion y reintenta la operacion
+                //una nueva conexion
                 this.InicializaServer();
-                // The retry may apply the same delta twice if the first call reached the server
-                // before the connection dropped.
-                ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ret == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return ret;
-                }
-
-
+                // The server may have applied the delta before the timeout, so it is not sent again.
+                throw new COMException(exT.GetType().FullName + exT.Message);
             }
             catch (Exception exR)
             {
@@ -389,8 +379,8 @@ namespace KNmCarcoBD
             catch (CommunicationException e)
             {
                 // Connection and timeout failures are reported through the out values, with a 0
-                // result and no exception. InicializaServer relies on this and checks only for a
-                // result of 1.
+                // result and no exception. InicializaServer tells this case apart by the int 0 in
+                // p_data_out.
                 p_data_out = 0;
                 p_txtError = e.Message;
                 return 0;
@@ -611,17 +601,12 @@ namespace KNmCarcoBD
                 pDataOUT = arrdataout;
                 return result;
             }
-            catch (TimeoutException)
+            catch (TimeoutException exT)
             {
                 //abrir canal
                 this.InicializaServer();
-                object[] arrdatain = (object[])pDataIN;
-                int result = com.EjecutarSQL(arrdatain, out arrdataout, out pStError);
-                pDataOUT = arrdataout;
-
-
-
-                return result;
+                // The server may have run the statement before the timeout, so it is not sent again.
+                throw new COMException(exT.GetType().FullName + "  " + exT.Message);
             }
             catch (Exception exR)
             {

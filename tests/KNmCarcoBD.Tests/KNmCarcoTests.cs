@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmCarcoBD;
 using Xunit;
 
@@ -12,7 +14,7 @@ using Xunit;
 public class KNmCarcoTests : IDisposable
 {
     readonly int port;
-    readonly StringWriter served = new StringWriter();
+    readonly StallingWriter served = new StallingWriter();
     ServiceHost host;
     readonly KNmCarco carco = new KNmCarco();
     object dataOut;
@@ -37,6 +39,14 @@ public class KNmCarcoTests : IDisposable
     {
         host.Abort();
         StartHost();
+    }
+
+    // The server runs the next call but answers it after the client has timed out.
+    void AnswerNextCallLate()
+    {
+        var channel = (IContextChannel)typeof(KNmCarco).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(carco);
+        channel.OperationTimeout = TimeSpan.FromSeconds(1);
+        served.StallMilliseconds = 2000;
     }
 
     int Login(string password = "secreto")
@@ -147,12 +157,31 @@ public class KNmCarcoTests : IDisposable
     }
 
     [Fact]
-    public void EjecutarSQL_LogsInAgainAfterServerRestart()
+    public void AS_GetRecords_LogsInAgainAfterServerRestart()
     {
         Login();
         RestartHost();
+        Midas.IAppServer provider = carco;
+        object owner = null, parameters = 5;
+        int recsOut;
+        Assert.Equal("dsp|SELECT 1|Int32:5", provider.AS_GetRecords("dsp", -1, out recsOut, 0, "SELECT 1", ref parameters, ref owner));
+    }
+
+    [Fact]
+    public void Writes_AreNotSentAgainAfterTimeout()
+    {
+        Login();
+        AnswerNextCallLate();
+        Assert.Throws<COMException>(() => carco.EjecutarSQL(new object[] { "UPDATE T" }, out dataOut, out error));
+        Midas.IAppServer provider = carco;
+        object owner = null;
+        int errors;
+        AnswerNextCallLate();
+        Assert.Throws<COMException>(() => provider.AS_ApplyUpdates("dsp", new byte[] { 1 }, 0, out errors, ref owner));
         Assert.Equal(0, carco.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
-        Assert.Equal("SELECT 1", ((object[])dataOut)[0]);
+        var lines = served.ToString().Split('\n');
+        Assert.Single(lines, l => l.StartsWith("EjecutarSQL {UPDATE T}"));
+        Assert.Single(lines, l => l.StartsWith("AS_ApplyUpdates dsp"));
     }
 
     [Fact]
@@ -196,5 +225,17 @@ public class KNmCarcoTests : IDisposable
     public void ProgramLogin_RejectsInputThatIsNotAnArray()
     {
         Assert.Throws<COMException>(() => carco.ProgramLogin("luis", out dataOut, out error));
+    }
+}
+
+// Logs what the server serves; after StallMilliseconds is set, the next line holds its call that long.
+class StallingWriter : StringWriter
+{
+    public int StallMilliseconds;
+
+    public override void WriteLine(string value)
+    {
+        base.WriteLine(value);
+        Thread.Sleep(Interlocked.Exchange(ref StallMilliseconds, 0));
     }
 }
