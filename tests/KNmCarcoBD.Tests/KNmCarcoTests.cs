@@ -161,10 +161,9 @@ public class KNmCarcoTests : IDisposable
     {
         Login();
         RestartHost();
-        Midas.IAppServer provider = carco;
         object owner = null, parameters = 5;
         int recsOut;
-        Assert.Equal("dsp|SELECT 1|Int32:5", provider.AS_GetRecords("dsp", -1, out recsOut, 0, "SELECT 1", ref parameters, ref owner));
+        Assert.Equal("dsp|SELECT 1|Int32:5", carco.AS_GetRecords("dsp", -1, out recsOut, 0, "SELECT 1", ref parameters, ref owner));
     }
 
     [Fact]
@@ -173,11 +172,10 @@ public class KNmCarcoTests : IDisposable
         Login();
         AnswerNextCallLate();
         Assert.Throws<COMException>(() => carco.EjecutarSQL(new object[] { "UPDATE T" }, out dataOut, out error));
-        Midas.IAppServer provider = carco;
         object owner = null;
         int errors;
         AnswerNextCallLate();
-        Assert.Throws<COMException>(() => provider.AS_ApplyUpdates("dsp", new byte[] { 1 }, 0, out errors, ref owner));
+        Assert.Throws<COMException>(() => carco.AS_ApplyUpdates("dsp", new byte[] { 1 }, 0, out errors, ref owner));
         Assert.Equal(0, carco.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
         var lines = served.ToString().Split('\n');
         Assert.Single(lines, l => l.StartsWith("EjecutarSQL {UPDATE T}"));
