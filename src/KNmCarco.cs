@@ -21,8 +21,8 @@ namespace KNmCarcoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -37,7 +37,7 @@ namespace KNmCarcoBD
             // The last Set_Appserver arguments and the last ProgramLogin input are replayed, so
             // this only works after one successful Set_Appserver and ProgramLogin. Otherwise it
             // logs in with null data.
-            this.Set_Appserver(g_valueA, g_valueB);
+            this.Set_Appserver(g_host, g_port);
 
             // A result of 1 is a failed login. When ProgramLogin swallows a communication or
             // timeout error it returns 0 with the int 0 as its data out, which is failed too.
@@ -52,13 +52,13 @@ namespace KNmCarcoBD
         /// The two values are kept so InicializaServer can rebuild the channel after a fault. The
         /// channel built here replaces com, and the previous one is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IKNmCarcoWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmCarcoWCF>(host, port).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)

@@ -3,14 +3,13 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Opens the sessioned channel to the application server: valueA is its host name, valueB its
-    /// TCP port.
+    /// Opens the sessioned channel to the application server at net.tcp://host:port/.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
-            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + valueA + ":" + valueB + "/").CreateChannel();
+            Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), "net.tcp://" + host + ":" + port + "/").CreateChannel();
         }
 
         public T Channel { get; private set; }
