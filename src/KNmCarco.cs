@@ -24,7 +24,7 @@ namespace KNmCarcoBD
         private string g_host;
         private string g_port;
 
-        string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        string InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
 
         public KNmCarco()
@@ -142,7 +142,7 @@ namespace KNmCarcoBD
 
 
             object[] arraydatos;
-            object aa;
+            object ret;
 
             // The contract requires object[]; a scalar is wrapped as a single element, for example
             // 5 becomes { 5 }.
@@ -160,9 +160,9 @@ namespace KNmCarcoBD
 
             try
             {
-                aa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
                 Params = "";
-                return aa;
+                return ret;
             }
             catch (FaultException e)
             {
@@ -173,18 +173,18 @@ namespace KNmCarcoBD
             {
                 //se inicializa nueva conexion
                 this.InicializaServer();
-                aa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
                 Params = "";
-                return aa;
+                return ret;
             }
             catch (TimeoutException)
             {
                 //en caso de haber tiempo de inactividad, inicializa
                 //una nueva conexion y reintenta la operacion
                 this.InicializaServer();
-                aa = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
+                ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arraydatos, ref OwnerData);
                 Params = "";
-                return aa;
+                return ret;
 
             }
             catch (Exception exR)
@@ -235,9 +235,8 @@ namespace KNmCarcoBD
             }
             catch (TimeoutException exT)
             {
-                // Message holds the fixed inactivity notice shown to the user, not the exception
-                // text.
-                throw new COMException(exT.GetType().FullName + Message);
+                // The user is shown the fixed inactivity notice, not the exception text.
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -264,7 +263,7 @@ namespace KNmCarcoBD
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + Message);
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -291,7 +290,7 @@ namespace KNmCarcoBD
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + Message);
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -318,7 +317,7 @@ namespace KNmCarcoBD
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + Message);
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -347,7 +346,7 @@ namespace KNmCarcoBD
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + Message);
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -385,10 +384,10 @@ namespace KNmCarcoBD
                 p_txtError = e.Message;
                 return 0;
             }
-            catch (TimeoutException Message)
+            catch (TimeoutException exT)
             {
                 p_data_out = 0;
-                p_txtError = Message.Message;
+                p_txtError = exT.Message;
                 return 0;
             }
             catch (Exception exR)
@@ -428,11 +427,11 @@ namespace KNmCarcoBD
             catch (CommunicationException e)
             {
                 //se lanza excepcion para presentar el error de la conexion generado
-                throw new COMException(e.GetType().FullName + Message);
+                throw new COMException(e.GetType().FullName + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + Message);
+                throw new COMException(exT.GetType().FullName + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -454,11 +453,11 @@ namespace KNmCarcoBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + "  " + Message);
+                throw new COMException(exT.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -478,11 +477,11 @@ namespace KNmCarcoBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + "  " + Message);
+                throw new COMException(exT.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -508,11 +507,11 @@ namespace KNmCarcoBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + "  " + Message);
+                throw new COMException(exT.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -534,11 +533,11 @@ namespace KNmCarcoBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + "  " + Message);
+                throw new COMException(exT.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exR)
             {
@@ -559,11 +558,11 @@ namespace KNmCarcoBD
             }
             catch (CommunicationException e)
             {
-                throw new COMException(e.GetType().FullName + "  " + Message);
+                throw new COMException(e.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException exT)
             {
-                throw new COMException(exT.GetType().FullName + "  " + Message);
+                throw new COMException(exT.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception exR)
             {
