@@ -136,7 +136,7 @@ namespace KNmCarcoBD
 
 
             // DBNull first becomes an empty string, so it is later wrapped as a one-element array
-            // holding "". The "is DBNull" test on the next branch can never be true after this.
+            // holding "".
             if (Params is DBNull)
                 Params = "";
 
@@ -146,7 +146,7 @@ namespace KNmCarcoBD
 
             // The contract requires object[]; a scalar is wrapped as a single element, for example
             // 5 becomes { 5 }.
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is object[])
                 arraydatos = (object[])Params;
             else
             {
@@ -524,8 +524,7 @@ namespace KNmCarcoBD
             try
             {
                 object[] ArrayAsobjeto = (object[])pDataIN;
-                int result = com.GenerarRMT(ArrayAsobjeto);
-                return result;
+                return com.GenerarRMT(ArrayAsobjeto);
             }
             catch (FaultException e)
             {
